@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 using JALNEDOR.Ad;
-using UnityEngine.Events;
-using UnityEngine.Video;
 
 /// <summary>
 /// 動画広告制御

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine.SceneManagement;
@@ -131,10 +130,9 @@ public class GameManager : MonoBehaviour
           }
           else
           {
-               // Post-increment: playCount takes the stored count before the increment, and the
-               // increment only touches the loaded copy; the stored count is bumped by
-               // UpdateUserStagePlayCount below.
-               playCount = uS.playcount++;
+               // This play counts too: playCount is the stored count plus one, the same value that
+               // UpdateUserStagePlayCount below stores.
+               playCount = ++uS.playcount;
                // The saved play time is a string, so the timer resumes from the last save instead
                // of starting at zero.
                timer = float.Parse( uS.time );

@@ -282,6 +282,13 @@ public partial class StageCreateManager : MonoBehaviour
         // テクスチャを貼り付けます。
         Texture2D texture = www.texture;
         output.material.mainTexture = texture;
+        LoadSprite();
+    }
+
+    /// <summary>画像を押している間は画像を動かせる</summary>
+    private void OnPress(bool pressed)
+    {
+        touchImage = pressed;
     }
 
     /// <summary>画像をキャプチャ</summary>
@@ -373,5 +380,8 @@ public partial class StageCreateManager : MonoBehaviour
         byte[] pngData;
         System.DateTime dt;
         string str;
+        Texture2D image = ColorCompression(capturetexture, CLUSTER_SIZE);
+        captureSprite.GetComponent<Renderer>().material.mainTexture = image;
+        window.Open();
     }
 }

@@ -130,9 +130,9 @@ public partial class StageSelectManager : MonoBehaviour
                 stageBaseList[i].locktype = (LockType)mst_Stage[i].lock_type;
                 stageBaseList[i].lockvalue = mst_Stage[i].lock_value;
                 stageBaseList[i].stageCategory = mst_Stage[i].category_id;
-                // Lock frame sprite names are built from the lock type number, so sprites must
-                // exist for each LockType value.
-                stageBaseList[i].lockSprite.spriteName = "frame_" + mst_Stage[i].lock_type;
+                // Lock frame sprite names are built from the lock type number; ClearAll uses the
+                // same frame_3 sprite as ClearCategory, as on a new card (frame_4 is the clear frame).
+                stageBaseList[i].lockSprite.spriteName = "frame_" + (mst_Stage[i].lock_type == (int)LockType.ClearAll ? (int)LockType.ClearCategory : mst_Stage[i].lock_type);
 
                 if (user_Stage != null)
                 {
