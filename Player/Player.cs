@@ -79,7 +79,7 @@ public static partial class Player
             case "hold":
                 Vector2 h = new Vector2(F(w[1]), F(w[2]));
                 Touches(TouchPhase.Began, h);
-                for (int i = 0; i < Seconds(w[3]); i++)
+                for (int i = 0; i < FramesIn(w[3]); i++)
                 {
                     Touches(TouchPhase.Stationary, h);
                 }
@@ -101,7 +101,7 @@ public static partial class Player
                 Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]));
                 break;
             case "wait":
-                Frames(Seconds(w[1]));
+                Frames(FramesIn(w[1]));
                 return;
             case "pause":
                 Engine.Pause(true);
@@ -132,7 +132,7 @@ public static partial class Player
         return float.Parse(s, CultureInfo.InvariantCulture);
     }
 
-    private static int Seconds(string s)
+    private static int FramesIn(string s)
     {
         return (int)Math.Round(F(s) / Engine.DeltaTime);
     }

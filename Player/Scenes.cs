@@ -10,7 +10,6 @@ using UnityEngine.SceneManagement;
 
 public static partial class Player
 {
-    /// <summary>UI roots map one local unit to one screen pixel at orthographic size 1.</summary>
     private const float RootScale = 2f / 1136f;
 
     /// <summary>The object under a finger that gets NGUI's press and drag, and the press method's name.</summary>
@@ -84,7 +83,7 @@ public static partial class Player
 
     private static void BuildStageSelect()
     {
-        GameObject root = UIRoot();
+        GameObject root = Root("UI Root", "UICamera");
         GameObject managerObj = Make("StageSelectManager", root);
         StageSelectManager manager = managerObj.AddComponent<StageSelectManager>();
         GameObject list = Make("StageList", root);
@@ -117,10 +116,9 @@ public static partial class Player
 
     private static void BuildGame()
     {
-        GameObject root = UIRoot();
-        GameObject gameRoot = Make("GameRoot", null);
-        gameRoot.transform.localScale = Vector3.one * RootScale;
-        Camera gameCamera = Make("GameCamera", gameRoot).AddComponent<Camera>();
+        GameObject root = Root("UI Root", "UICamera");
+        GameObject gameRoot = Root("GameRoot", "GameCamera");
+        Camera gameCamera = Find(gameRoot, "GameCamera").GetComponent<Camera>();
         GameObject managerObj = Make("GameManager", root);
         GameManager manager = managerObj.AddComponent<GameManager>();
 
@@ -141,8 +139,9 @@ public static partial class Player
         front.transform.localScale = new Vector3(84, 84, 1);
 
         // The palette: two rows of five a page, below the play area.
-        GameObject view = Make("PaletteView", root);
-        view.transform.localPosition = new Vector3(0, -400, 0);
+        GameObject area = Make("PaletteArea", root);
+        area.transform.localPosition = new Vector3(0, -400, 0);
+        GameObject view = Make("PaletteView", area);
         view.AddComponent<UIScrollViewCustom>();
         view.AddComponent<SpringPanel>();
         GameObject palletObj = Make("Pallet", view);
@@ -181,10 +180,9 @@ public static partial class Player
 
     private static void BuildStageCreate()
     {
-        GameObject root = UIRoot();
-        GameObject gameRoot = Make("GameRoot", null);
-        gameRoot.transform.localScale = Vector3.one * RootScale;
-        Camera gameCamera = Make("GameCamera", gameRoot).AddComponent<Camera>();
+        GameObject root = Root("UI Root", "UICamera");
+        GameObject gameRoot = Root("GameRoot", "GameCamera");
+        Camera gameCamera = Find(gameRoot, "GameCamera").GetComponent<Camera>();
         GameObject photo = Make("Photo", gameRoot);
         photo.AddComponent<Renderer>();
         StageCreateManager manager = photo.AddComponent<StageCreateManager>();
@@ -221,11 +219,12 @@ public static partial class Player
         pressMethod = "OnPress";
     }
 
-    private static GameObject UIRoot()
+    /// <summary>A root with its camera: one local unit is one screen pixel at orthographic size 1.</summary>
+    private static GameObject Root(string name, string cameraName)
     {
-        GameObject root = Make("UI Root", null);
+        GameObject root = Make(name, null);
         root.transform.localScale = Vector3.one * RootScale;
-        Make("UICamera", root).AddComponent<Camera>().orthographicSize = 1;
+        Make(cameraName, root).AddComponent<Camera>().orthographicSize = 1;
         return root;
     }
 
