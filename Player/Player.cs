@@ -39,7 +39,7 @@ public static partial class Player
         SceneManager.LoadSceneAsync("Main");
         Engine.Step();
         SceneManager.LoadSceneAsync(firstScene);
-        Frames(2);
+        Frames(3);
         string line;
         while ((line = input.ReadLine()) != null)
         {
