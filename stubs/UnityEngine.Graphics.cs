@@ -433,6 +433,4 @@ public class WWW
     }
 
     public Texture2D texture { get; }
-
-    public bool isDone => true;
 }

@@ -372,7 +372,6 @@ public static class Engine
         frame++;
         time += DeltaTime;
         Time.deltaTime = DeltaTime;
-        Time.time = (float)time;
         List<MonoBehaviour> live = Behaviours();
         foreach (MonoBehaviour m in live)
         {
@@ -445,7 +444,6 @@ public static class Engine
         frame = 0;
         time = 0;
         Time.deltaTime = 0;
-        Time.time = 0;
         Input.touches = new Touch[0];
         Input.keys.Clear();
         SceneManager.ActiveScene = null;
@@ -629,8 +627,6 @@ public static class Engine
 public static class Time
 {
     public static float deltaTime { get; internal set; }
-
-    public static float time { get; internal set; }
 }
 
 public enum TouchPhase
