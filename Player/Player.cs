@@ -163,11 +163,7 @@ public static partial class Player
     {
         UISprite sprite = target.GetComponent<UISprite>();
         Vector3 world = target.transform.TransformPoint(new Vector3(sprite.width / 2f, sprite.height / 2f, 0));
-        Transform root = target.transform;
-        while (root.parent != null)
-        {
-            root = root.parent;
-        }
+        Transform root = Root(target.transform);
         Camera camera = Engine.Objects().Select(o => o.GetComponent<Camera>()).First(c => c != null && Root(c.transform) == root);
         return camera.WorldToScreenPoint(world);
     }
