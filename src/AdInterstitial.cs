@@ -19,17 +19,22 @@ public class AdInterstitial : AdEventBase
      }
      private IEnumerator InterStitialShow()
      {
-          // adPlay blocks overlapping interstitials until the ad closes or CloseAd is called.
+          // adPlay blocks overlapping interstitials until the ad closes, its load fails or CloseAd is
+          // called.
           if( !adPlay )
           {
                adPlay = true;
                yield return new WaitForSeconds( 1.0f );
                bool f = adLauncher.LoadAd();
                // The loading window opens only if the load request started. Every callback below
-               // closes it.
+               // closes it. A refused request re-arms Show, as no callback follows.
                if(  f )
                {
                     MainManager.instance.LoadWindowOpen();
+               }
+               else
+               {
+                    adPlay = false;
                }
           }
      }
@@ -43,6 +48,7 @@ public class AdInterstitial : AdEventBase
      public override void OnAdFailedToLoad( params object[] args )
      {
           MainManager.instance.LoadWindowClose();
+          adPlay = false;
      }
 
      public override void OnAdOpening( params object[] args )
@@ -65,7 +71,6 @@ public class AdInterstitial : AdEventBase
      public override void OnAdClosed( params object[] args )
      {
           MainManager.instance.LoadWindowClose();
-          // Only a close re-arms Show. A failed load leaves adPlay true.
           adPlay = false;
      }
 

@@ -719,14 +719,15 @@ public class GameManager : MonoBehaviour
           int x;
           int y = 0;
           // Local position is converted to a cell index by shifting by the half-size offset and
-          // dividing by the 10-unit spacing. Negative positions clamp to 0.
+          // dividing by the 10-unit spacing. Positions left of or below the image give -1, which
+          // the bounds check ignores.
           if( pos.x + spriteSizeX * 5 > 0 )
           {
                x = ( int )System.Math.Floor( ( pos.x + spriteSizeX * 5 ) / 10 );
           }
           else
           {
-               x = 0;
+               x = -1;
           }
 
           if( pos.y + spriteSizeY * 5 > 0 )
@@ -735,7 +736,7 @@ public class GameManager : MonoBehaviour
           }
           else
           {
-               y = 0;
+               y = -1;
           }
           if( x >= 0 && x < spriteSizeX && y >= 0 && y < spriteSizeY )
           {

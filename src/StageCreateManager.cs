@@ -87,9 +87,9 @@ public partial class StageCreateManager : MonoBehaviour
 
         // The plane is scaled by pixel count so one texel maps to one local unit on both axes.
         frontSprite.transform.localScale = new Vector3(spriteSizeX, 1f, spriteSizeY);
-        // The ratio follows the longer side against the 450x800 display, so the whole image fits
-        // at maximum zoom; e.g. a 900x600 image gives 900/450*10 = 20.
-        if (spriteSizeX > spriteSizeY)
+        // The ratio follows the side that overhangs the 450x800 display more, so the whole image
+        // fits at maximum zoom; e.g. a 900x600 image gives 900/450*10 = 20.
+        if (spriteSizeX / DisplaySizeX > spriteSizeY / DisplaySizeY)
         {
             sizeRatio = (float)spriteSizeX / DisplaySizeX * 10f;
         }
@@ -239,32 +239,26 @@ public partial class StageCreateManager : MonoBehaviour
         // Zero size would divide by zero, so 1 is used instead.
         float scaleMag = 1f / (gamecamera.orthographicSize != 0 ? gamecamera.orthographicSize : 1);
 
-        // Half of the overhang of the scaled image beyond the display, converted back to camera
-        // units; this is the allowed offset either side of centre.
-        float scaledSpriteSizeX = (defaultScale.x * scaleMag - DisplaySizeX) * 0.5f / scaleMag;
-        float scaledSpriteSizeY = (defaultScale.z * scaleMag - DisplaySizeY) * 0.5f / scaleMag;
-        //背景の横or縦幅がカメラより大きい場合
-        if (scaledSpriteSizeX > scaledSpriteSizeY)
+        // Half of the overhang of the scaled image beyond the display (or of the display beyond
+        // the image), converted back to camera units; this is the allowed offset either side of
+        // centre, so the image never leaves the view on either axis.
+        float scaledSpriteSizeX = System.Math.Abs(defaultScale.x * scaleMag - DisplaySizeX) * 0.5f / scaleMag;
+        float scaledSpriteSizeY = System.Math.Abs(defaultScale.z * scaleMag - DisplaySizeY) * 0.5f / scaleMag;
+        if (pos.x < -scaledSpriteSizeX)
         {
-            if (pos.x < -scaledSpriteSizeX)
-            {
-                pos.x = -scaledSpriteSizeX;
-            }
-            else if (pos.x > scaledSpriteSizeX)
-            {
-                pos.x = scaledSpriteSizeX;
-            }
+            pos.x = -scaledSpriteSizeX;
         }
-        else
+        else if (pos.x > scaledSpriteSizeX)
         {
-            if (pos.y < -scaledSpriteSizeY)
-            {
-                pos.y = -scaledSpriteSizeY;
-            }
-            else if (pos.y > scaledSpriteSizeY)
-            {
-                pos.y = scaledSpriteSizeY;
-            }
+            pos.x = scaledSpriteSizeX;
+        }
+        if (pos.y < -scaledSpriteSizeY)
+        {
+            pos.y = -scaledSpriteSizeY;
+        }
+        else if (pos.y > scaledSpriteSizeY)
+        {
+            pos.y = scaledSpriteSizeY;
         }
         gamecamera.transform.localPosition = pos;
     }
@@ -281,6 +275,7 @@ public partial class StageCreateManager : MonoBehaviour
 
         // テクスチャを貼り付けます。
         Texture2D texture = www.texture;
+        www.Dispose();
         output.material.mainTexture = texture;
         LoadSprite();
     }
@@ -317,6 +312,10 @@ public partial class StageCreateManager : MonoBehaviour
         // texture.
         gamecamera.targetTexture = null;
         RenderTexture.active = null;
+        Destroy(renderTexture);
+
+        // The previous capture is no longer shown or compressed once this one replaces it.
+        Destroy(capturetexture);
 
         capturetexture = new Texture2D(selectFrame.sprite.width, selectFrame.sprite.height, TextureFormat.RGB24, false);
         capturetexture.SetPixels(screenBuffer);

@@ -106,13 +106,12 @@ public partial class StageSelectManager : MonoBehaviour
                 //ステージが取得できない場合は選別できない
                 if (user_Stage == null || (user_Stage.progress != (int)ProgressType.Challenge && user_Stage.progress != (int)ProgressType.Clear))
                 {
-                    // The filter only skips stages that already have a card; a stage beyond the
-                    // list length still gets a card.
+                    // A filtered stage hides its card, if it has one, and gets no new card.
                     if (stageBaseList.Count >= i+1)
                     {
                         stageBaseList[i].gameObject.SetActive(false);
-                        continue;
                     }
+                    continue;
                 }
             }
             
@@ -223,6 +222,8 @@ public partial class StageSelectManager : MonoBehaviour
             {
                 string assetName = mst_Stage[i].texture_name;
                 StageBase stage = Instantiate(stagebase.gameObject).GetComponent<StageBase>();
+                // The template is switched off after the first build, so a later clone starts hidden.
+                stage.gameObject.SetActive(true);
 
                 stage.transform.parent = stagebase.transform.parent;
                 stage.transform.localScale = Vector3.one;

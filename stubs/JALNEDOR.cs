@@ -19,15 +19,31 @@ namespace JALNEDOR.Ad
         public abstract void OnAdRewarded(params object[] args);
     }
 
-    // Always has an ad: each report reaches the AdEventBase on this object on a later frame, one a frame.
+    // Has an ad unless a test sets refused (the load request is refused) or noFill (the load fails):
+    // each report reaches the AdEventBase on this object on a later frame, one a frame.
     public class AdLauncher : MonoBehaviour
     {
         public int _spot;
+        public bool refused, noFill;
         [NonSerialized] private readonly Queue<(int frame, Action<AdEventBase> report)> pending = new Queue<(int, Action<AdEventBase>)>();
 
         public bool LoadAd()
         {
-            Later(e => e.OnAdLoaded());
+            if (refused)
+            {
+                return false;
+            }
+            Later(e =>
+            {
+                if (noFill)
+                {
+                    e.OnAdFailedToLoad();
+                }
+                else
+                {
+                    e.OnAdLoaded();
+                }
+            });
             return true;
         }
 

@@ -423,8 +423,8 @@ public static class Resources
     }
 }
 
-// Only file:// urls: the file is read and decoded at once.
-public class WWW
+// Only file:// urls: the file is read and decoded at once, so Dispose has nothing to free.
+public class WWW : IDisposable
 {
     public WWW(string url)
     {
@@ -433,4 +433,8 @@ public class WWW
     }
 
     public Texture2D texture { get; }
+
+    public void Dispose()
+    {
+    }
 }

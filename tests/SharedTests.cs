@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using JALNEDOR.Ad;
 using Xunit;
 using static Play;
 
@@ -44,6 +45,21 @@ public class SharedTests
         Assert.Contains("Ad shown: spot 3", printed);
         var log = Logs(dir).Single(l => l["category_type"].ToString() == "-1");
         Assert.Equal("3", log["action_state01"].ToString());
+    }
+
+    [Fact]
+    public void Interstitial_AfterARefusedOrFailedLoad_TheNextOneIsShown()
+    {
+        Stage("t_adfail", "a");
+        AdLauncher ad = null;
+        bool loading = true;
+        string printed = Run("Game", NewDir(),
+            (Action)(() => (ad = Get<AdLauncher>("StageReplayAd")).refused = true), "pause", "resume", "wait 1.5",
+            (Action)(() => (ad.refused, ad.noFill) = (false, true)), "pause", "resume", "wait 1.5",
+            (Action)(() => (ad.noFill, loading) = (false, IsOpen("LoadWindow"))), "pause", "resume", "wait 1.5");
+
+        Assert.False(loading);
+        Assert.Equal(1, Count(printed, "Ad shown: spot 7"));
     }
 
     [Fact]

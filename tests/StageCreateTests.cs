@@ -21,8 +21,8 @@ public class StageCreateTests
 
     [Theory]
     [InlineData(90, 60, 2f)]
-    [InlineData(60, 90, 1.125f)]
-    public void PickedPhoto_IsLoadedAndFitsItsLongerSide(int w, int h, float size)
+    [InlineData(45, 90, 1.125f)]
+    public void PickedPhoto_IsLoadedAndFitsTheDisplay(int w, int h, float size)
     {
         string dir = NewDir();
         Photo(dir, w, h, (x, y) => new Color(x / 255f, y / 255f, 0));
@@ -97,19 +97,19 @@ public class StageCreateTests
         }
     }
 
-    [Theory]
-    [InlineData(200, 100, "drag 600 300 40 300", 1)]
-    [InlineData(100, 200, "drag 600 100 600 1100", -1)]
-    public void PhotoCamera_IsClampedOnTheAxisWithTheLargerExcess(int w, int h, string drag, int sign)
+    [Fact]
+    public void PhotoCamera_IsClampedOnBothAxes_SoThePhotoStaysInView()
     {
         string dir = NewDir();
-        Photo(dir, w, h, (x, y) => Color.black);
-        Run("StageCreate", dir, Load, "pinch 100 200", drag, drag);
+        Photo(dir, 200, 100, (x, y) => Color.black);
+        Run("StageCreate", dir, Load, "pinch 100 200", "drag 600 100 40 1100", "drag 600 100 40 1100");
 
         float s = GameCamera.orthographicSize;
         Vector3 at = GameCamera.transform.localPosition;
-        // Half the excess of the image (ten units a pixel) over the 450x800 display, in camera units.
-        Assert.Equal(sign * (w > h ? 5 * w - 225 * s : 5 * h - 400 * s), w > h ? at.x : at.y, 2);
+        // Half the excess of the image (ten units a pixel) over the 450x800 display, or of the
+        // display over the image, in camera units.
+        Assert.Equal(5 * 200 - 225 * s, at.x, 2);
+        Assert.Equal(5 * 100 - 400 * s, at.y, 2);
     }
 
     [Fact]

@@ -43,7 +43,7 @@ public class StageSelectTests
     {
         string dir = NewDir();
         Seed("1:2 5:3 2:1");
-        int[] second = null, made = null;
+        int[] second = null, made = null, reloaded = null;
         int category = -1;
         float column = 0;
         Run("StageSelect", dir,
@@ -54,10 +54,12 @@ public class StageSelectTests
                 category = Get<StageSelectManager>("StageSelectManager").selectCategory;
                 column = Cards()[1].transform.localPosition.x;
             }),
+            "scene StageSelect", (Action)(() => reloaded = Cards().Select(c => c.stageId).ToArray()),
             "call StageSelectManager ChangeCategory 0 true");
 
         Assert.Equal(new[] { 5, 6 }, second);
         Assert.Equal(new[] { 1, 5 }, made);
+        Assert.Equal(made, reloaded);
         Assert.Equal(0, category);
         Assert.Equal(220, column);
         Assert.Equal(6, Cards().Count);
