@@ -25,10 +25,9 @@ public class AdInterstitial : AdEventBase
           {
                adPlay = true;
                yield return new WaitForSeconds( 1.0f );
-               bool f = adLauncher.LoadAd();
                // The loading window opens only if the load request started. Every callback below
                // closes it. A refused request re-arms Show, as no callback follows.
-               if(  f )
+               if( adLauncher.LoadAd() )
                {
                     MainManager.instance.LoadWindowOpen();
                }

@@ -141,8 +141,6 @@ public class GameManager : MonoBehaviour
           // The base size is ten times the front sprite's scale, because pixel cells are laid out
           // 10 units apart (pixelOffset).
           defaultScale = frontSprite.transform.localScale * 10;
-          float screenWidth = DisplaySizeX / defaultScale.x;
-          float screenHeight = DisplaySizeY / defaultScale.y;
 
           //テクスチャ取得
           TextAsset sprite = Resources.Load( spriteName, typeof( TextAsset ) ) as TextAsset;
@@ -173,7 +171,7 @@ public class GameManager : MonoBehaviour
                }
                cc = makeTexture.GetPixels();
           }
-          catch( System.Exception e )
+          catch( System.Exception )
           {
                sprite = Resources.Load( "none", typeof( TextAsset ) ) as TextAsset;
                if( sprite != null )
@@ -228,7 +226,6 @@ public class GameManager : MonoBehaviour
                     block.transform.localPosition = pos;
                     //ブロック情報
                     bool pallet = true;
-                    bool total = true;
                     // White pixels are background: they get no cell, no palette entry and no
                     // count.
                     if( cc2[ j + i * ( int )tSize.x ] == Color.white )
@@ -286,7 +283,6 @@ public class GameManager : MonoBehaviour
                               if( palletList[ pl ].colorSprite.color == cc2[ j + i * ( int )tSize.x ] )
                               {
                                    palletList[ pl ].remaining++;
-                                   total = false;
                                    break;
                               }
                          }
@@ -821,12 +817,11 @@ public class GameManager : MonoBehaviour
           ORMAccess.instance.UpdateClearUserStage( stageID, ( int )timer, StageSelectManager.ProgressType.Clear );
 
           // The clear log records the whole-second time and the play count.
-          JALNEDOR.Json2.JsonController jc = new JALNEDOR.Json2.JsonController( "https://log-server.example/ColorNumber/History/InsertLogStage",
+          new JALNEDOR.Json2.JsonController( "https://log-server.example/ColorNumber/History/InsertLogStage",
                             "generate_id", MainManager.instance.user.GenerateId,
                             "stage_no", stageID.ToString(),
                             "time", ( ( int )timer ).ToString(),
-                            "play_count", playCount.ToString() );
-          jc.Start();
+                            "play_count", playCount.ToString() ).Start();
 
           resultSprite.GetComponent<Renderer>().material.mainTexture = makeTexture;
           resultWindow.Open();

@@ -18,10 +18,8 @@ public partial class StageCreateManager : MonoBehaviour
     private void randinit()
     {
         // Picks random starting colours for each cluster centre.
-        int randam_val = Environment.TickCount;
         for (int i = 0; i < CLUSTER_SIZE; i++)
         {
-            var rnd = new UnityEngine.Random();
             centroid[i] = new Color(UnityEngine.Random.Range(0f, 1f), UnityEngine.Random.Range(0f, 1f), UnityEngine.Random.Range(0f, 1f));
         }
     }
@@ -129,7 +127,6 @@ public partial class StageCreateManager : MonoBehaviour
             float[] gtotal = new float[CLUSTER_SIZE];
             float[] btotal = new float[CLUSTER_SIZE];
             int[] ntotal = new int[CLUSTER_SIZE];
-            int bit_size = 0;
             for (int i = 0; i < bit_map1.width; i++)
             {
                 for (int j = 0; j < bit_map1.height; j++)
@@ -138,7 +135,6 @@ public partial class StageCreateManager : MonoBehaviour
                     gtotal[map[i, j]] += bit_map1.GetPixel(i, j).g;
                     btotal[map[i, j]] += bit_map1.GetPixel(i, j).b;
                     ntotal[map[i, j]]++;
-                    bit_size++;
                 }
             }
 

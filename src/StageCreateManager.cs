@@ -103,9 +103,6 @@ public partial class StageCreateManager : MonoBehaviour
         gamecamera.orthographicSize = OrthographicCurrentMaxSize;
 
         defaultScale = frontSprite.transform.localScale * 10f;
-        //マスク
-        float left = DisplaySizeX / defaultScale.x;
-        float right = DisplaySizeY / defaultScale.y;
     }
 
     private void Update()
@@ -133,8 +130,6 @@ public partial class StageCreateManager : MonoBehaviour
             touch = Input.GetTouch(0);
             touchPos = touch.position;
             isTouchInput = true;
-            // Converts the touch to a y position in the UI camera's parent space.
-            float clampValue = uicamera.transform.parent.InverseTransformPoint(uicamera.ScreenToWorldPoint(touchPos)).y;
 
             if (Input.touchCount > 1)
             {
@@ -345,9 +340,6 @@ public partial class StageCreateManager : MonoBehaviour
 
         captureSprite.GetComponent<Renderer>().material.mainTexture = image;
         window.Open();
-        byte[] pngData = image.EncodeToPNG();
-        System.DateTime dt = System.DateTime.Now; // 現在日時
-        string str = dt.ToString("yyyy/MM/dd");
     }
 
     public float Subtractive(float dIn, int color)
@@ -376,9 +368,6 @@ public partial class StageCreateManager : MonoBehaviour
 
     public void ColorCompression2()
     {
-        byte[] pngData;
-        System.DateTime dt;
-        string str;
         Texture2D image = ColorCompression(capturetexture, CLUSTER_SIZE);
         captureSprite.GetComponent<Renderer>().material.mainTexture = image;
         window.Open();

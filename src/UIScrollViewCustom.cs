@@ -21,8 +21,6 @@ public class UIScrollViewCustom : UIScrollView
         // Snapping happens only on release.
         if(pressed == false)
         {
-            SpringPanel sp = this.GetComponent<SpringPanel>();
-
             // A drag of more than 50 units from the current page flips it. For example, releasing
             // page 1 at x = -60 springs to -450, while releasing at -40 springs back to 0.
             if(1 == pageNum)
