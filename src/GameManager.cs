@@ -153,9 +153,8 @@ public class GameManager : MonoBehaviour
                gameObject.SetActive( true );
           }
           //画像サイズ
-          Vector2 tSize = new Vector2( stageTexture.width, stageTexture.height );
-          spriteSizeX = ( int )tSize.x;
-          spriteSizeY = ( int )tSize.y;
+          spriteSizeX = stageTexture.width;
+          spriteSizeY = stageTexture.height;
           Color[] cc;
           //ピクセルデータ保持画像取得
           try
@@ -221,14 +220,14 @@ public class GameManager : MonoBehaviour
                     block.y = i;
                     block.transform.localScale = Vector3.one;
                     pos = pixelBase.transform.localPosition;
-                    pos.x += ( float )pixelOffset * j;
-                    pos.y += ( float )pixelOffset * i;
+                    pos.x += pixelOffset * j;
+                    pos.y += pixelOffset * i;
                     block.transform.localPosition = pos;
                     //ブロック情報
                     bool pallet = true;
                     // White pixels are background: they get no cell, no palette entry and no
                     // count.
-                    if( cc2[ j + i * ( int )tSize.x ] == Color.white )
+                    if( cc2[ j + i * spriteSizeX ] == Color.white )
                     {
                          pallet = false;
                          block.gameObject.SetActive( false );
@@ -276,11 +275,11 @@ public class GameManager : MonoBehaviour
                          palletList.Add( cPallet );
                     }
                     //総ピクセル数カウント
-                    if( cc2[ j + i * ( int )tSize.x ] != Color.white && cc[ j + i * spriteSizeX ].a < 1 )
+                    if( cc2[ j + i * spriteSizeX ] != Color.white && cc[ j + i * spriteSizeX ].a < 1 )
                     {
                          for( int pl = 0; pl < palletList.Count; pl++ )
                          {
-                              if( palletList[ pl ].colorSprite.color == cc2[ j + i * ( int )tSize.x ] )
+                              if( palletList[ pl ].colorSprite.color == cc2[ j + i * spriteSizeX ] )
                               {
                                    palletList[ pl ].remaining++;
                                    break;

@@ -81,9 +81,8 @@ public partial class StageCreateManager : MonoBehaviour
         // Reads back the texture that LoadImage assigned; the cast assumes the main texture is a
         // Texture2D.
         stageTexture = (Texture2D)frontSprite.GetComponent<Renderer>().material.mainTexture;
-        Vector2 spriteSize = new Vector2(stageTexture.width, stageTexture.height);
-        spriteSizeX = (int)spriteSize.x;
-        spriteSizeY = (int)spriteSize.y;
+        spriteSizeX = stageTexture.width;
+        spriteSizeY = stageTexture.height;
 
         // The plane is scaled by pixel count so one texel maps to one local unit on both axes.
         frontSprite.transform.localScale = new Vector3(spriteSizeX, 1f, spriteSizeY);
@@ -91,11 +90,11 @@ public partial class StageCreateManager : MonoBehaviour
         // fits at maximum zoom; e.g. a 900x600 image gives 900/450*10 = 20.
         if (spriteSizeX / DisplaySizeX > spriteSizeY / DisplaySizeY)
         {
-            sizeRatio = (float)spriteSizeX / DisplaySizeX * 10f;
+            sizeRatio = spriteSizeX / DisplaySizeX * 10f;
         }
         else
         {
-            sizeRatio = (float)spriteSizeY / DisplaySizeY * 10f;
+            sizeRatio = spriteSizeY / DisplaySizeY * 10f;
         }
         // Only the upper zoom limit depends on the image; the lower limit stays at
         // OrthographicMinSize.

@@ -165,9 +165,8 @@ public partial class StageSelectManager : MonoBehaviour
                     stageBaseList[i].monochroRemderer.GetComponent<Renderer>().sharedMaterial = mat;
                     gameObject.SetActive(true);
 
-                    Vector2 spriteSize = new Vector2(texture.width, texture.height);
-                    spriteSizeX = (int)spriteSize.x;
-                    spriteSizeY = (int)spriteSize.y;
+                    spriteSizeX = texture.width;
+                    spriteSizeY = texture.height;
                 }
 
                 Color[] buffer;
@@ -273,9 +272,8 @@ public partial class StageSelectManager : MonoBehaviour
                     stage.monochroRemderer.GetComponent<Renderer>().sharedMaterial = mat;
                     gameObject.SetActive(true);
 
-                    Vector2 spriteSize = new Vector2(texture.width, texture.height);
-                    spriteSizeX = (int)spriteSize.x;
-                    spriteSizeY = (int)spriteSize.y;
+                    spriteSizeX = texture.width;
+                    spriteSizeY = texture.height;
                 }
                 Color[] buffer;
                 Texture2D screenTexture;
@@ -401,7 +399,7 @@ public partial class StageSelectManager : MonoBehaviour
             // rebuilt if the mode is unchanged.
             if (selectmadeFlag != (category == 1))
             {
-                selectmadeFlag = (category == 1) ? true : false;
+                selectmadeFlag = category == 1;
 
                 if (selectmadeFlag)
                 {
