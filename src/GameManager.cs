@@ -359,7 +359,7 @@ public class GameManager : MonoBehaviour
           Color mColor = stageMaterial.color;
           float vSize = 0.2f * sizeRatio;
           // The fade threshold never goes below the minimum zoom, so small images still fade.
-          if( vSize < 0.1 )
+          if( vSize < OrthographicMinSize )
           {
                vSize = OrthographicMinSize;
           }
@@ -718,7 +718,7 @@ public class GameManager : MonoBehaviour
           // the bounds check ignores.
           if( pos.x + spriteSizeX * 5 > 0 )
           {
-               x = ( int )System.Math.Floor( ( pos.x + spriteSizeX * 5 ) / 10 );
+               x = ( int )System.Math.Floor( ( pos.x + spriteSizeX * 5 ) / pixelOffset );
           }
           else
           {
@@ -727,7 +727,7 @@ public class GameManager : MonoBehaviour
 
           if( pos.y + spriteSizeY * 5 > 0 )
           {
-               y = ( int )System.Math.Floor( ( pos.y + spriteSizeY * 5 ) / 10 );
+               y = ( int )System.Math.Floor( ( pos.y + spriteSizeY * 5 ) / pixelOffset );
           }
           else
           {

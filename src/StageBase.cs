@@ -29,8 +29,7 @@ public class StageBase : MonoBehaviour
         MainManager.instance.PlaySound(MainManager.SoundType.Button);
         if (locktype == StageSelectManager.LockType.Timer)
         {
-            // Progress 0 equals ProgressType.None, so the stage has not been unlocked yet.
-            if (user_Stage == null || user_Stage.progress == 0)
+            if (user_Stage == null || user_Stage.progress == (int)StageSelectManager.ProgressType.None)
             {
                 stageselectManager.OpenLockTimerWindow(this);
                 return;
@@ -38,7 +37,7 @@ public class StageBase : MonoBehaviour
         }
         else if (locktype == StageSelectManager.LockType.RewardVideo)
         {
-            if (user_Stage == null || user_Stage.progress == 0)
+            if (user_Stage == null || user_Stage.progress == (int)StageSelectManager.ProgressType.None)
             {
                 stageselectManager.OpenLockRewardWindow(this);
                 return;
